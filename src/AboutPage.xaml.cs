@@ -1,0 +1,30 @@
+using System;
+using Microsoft.Phone.Controls;
+using System.Windows;
+using Microsoft.Phone.Tasks;
+
+namespace Globify
+{
+    public partial class AboutPage : PhoneApplicationPage
+    {
+        public AboutPage()
+        {
+            InitializeComponent();
+
+            // Takes the version from the assembly full name (Name, Version=a.b.c.d, ...): the text
+            // after the first '=' up to the next comma.
+            string versionArrayFromManifest = System.Reflection.Assembly.GetExecutingAssembly().FullName.Split('=')[1].Split(',')[0];
+            versionTB.Text = versionArrayFromManifest.Substring(0, versionArrayFromManifest.LastIndexOf('.'));
+        }
+
+
+        private void contactHL_Click(object sender, RoutedEventArgs e)
+        {
+            EmailComposeTask recipient = new EmailComposeTask();
+            // The email address comes from the hyperlink's displayed content.
+            recipient.To = (contactHL.Content).ToString();
+            recipient.Subject = "Support: Globify";
+            recipient.Show();
+        } 
+    }
+}
