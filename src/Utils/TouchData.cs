@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Xna.Framework;
 using TouchAction = System.Windows.Input.TouchAction;
+using Point = System.Windows.Point;
 
 namespace Globify.Utils
 {
