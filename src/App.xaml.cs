@@ -74,8 +74,8 @@ namespace Globify
         // This code will not execute when the application is reactivated
         private void Application_Launching(object sender, LaunchingEventArgs e)
         {
-            // Settings are loaded only on a fresh launch; on reactivation the instance in memory
-            // is kept.
+            // Settings are loaded on a fresh launch; on reactivation the instance in memory is
+            // kept, unless the app was tombstoned.
             AppSettings = Globify.AppSettings.Load();
             CheckLicense();
         }
@@ -84,6 +84,11 @@ namespace Globify
         // This code will not execute when the application is first launched
         private void Application_Activated(object sender, ActivatedEventArgs e)
         {
+            // A tombstoned app returns as a new instance, with no settings in memory.
+            if (!e.IsApplicationInstancePreserved)
+            {
+                AppSettings = Globify.AppSettings.Load();
+            }
             // The license is read again on each activation, so a purchase made while the app was
             // in the background takes effect.
             CheckLicense();

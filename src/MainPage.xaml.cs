@@ -129,8 +129,11 @@ namespace Globify
                 {
                     CreateOptions = BitmapCreateOptions.None
                 };
-                bmp.SetSource(pic.GetImage());
+                var image = pic.GetImage();
+                bmp.SetSource(image);
+                image.Close();
                 ShowCurrentImage(bmp);
+                library.Dispose();
             }
           }
 

@@ -412,8 +412,14 @@ namespace Globify
         /// <param name="e">A <see cref="RunWorkerCompletedEventArgs"/> object that contains the event data.</param>
         private void OnRenderRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A cancelled or failed save hides the saving screen again; a failure is told.
             if (e.Cancelled || e.Error != null)
             {
+                if (e.Error != null)
+                {
+                    MessageBox.Show("The image could not be saved.\n" + e.Error.Message, "Save", MessageBoxButton.OK);
+                }
+                SetProgressScreenVisible(false);
                 return;
             }
             var m = new MemoryStream();
@@ -445,6 +451,11 @@ namespace Globify
             if (_stereoProjRender != null)
             {
                 _stereoProjRender.Interrupt();
+            }
+            // A page left with the back key is discarded, so it stops listening to touches.
+            if (e.NavigationMode == NavigationMode.Back)
+            {
+                Touch.FrameReported -= OnTouchFrameReported;
             }
         }
 

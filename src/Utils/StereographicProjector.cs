@@ -45,6 +45,7 @@ namespace Globify.Utils
             var wmResource = Application.GetResourceStream(wmUri).Stream;
             var wmImage = new BitmapImage();
             wmImage.SetSource(wmResource);
+            wmResource.Close();
 
             var wmBitmap = new WriteableBitmap(wmImage);
 

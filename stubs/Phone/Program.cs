@@ -161,10 +161,20 @@ namespace Phone
                 case "leave":
                     Page.OnNavigatedFrom(new NavigationEventArgs());
                     PhoneApplicationService.Current.RaiseDeactivated();
+                    IsolatedStorageSettings.ApplicationSettings.Save();
                     break;
                 case "return":
-                    PhoneApplicationService.Current.RaiseActivated();
+                    PhoneApplicationService.Current.RaiseActivated(true);
                     Page.OnNavigatedTo(new NavigationEventArgs());
+                    break;
+                case "tombstone":
+                    // Returns to an app that the phone ended while it was away: a new App is
+                    // activated, not launched, and opens the page that was shown.
+                    var source = Page.NavigationService.Source;
+                    IsolatedStorageSettings.Reload();
+                    App = new App();
+                    PhoneApplicationService.Current.RaiseActivated(false);
+                    Frame.Navigate(source);
                     break;
                 default:
                     throw new ArgumentException("unknown command: " + commands[i]);

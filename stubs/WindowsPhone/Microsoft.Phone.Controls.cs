@@ -49,7 +49,7 @@ namespace Microsoft.Phone.Controls
                 throw;
             }
             var query = parts.Length > 1 ? parts[1].Split('&').Select(p => p.Split('=')) : [];
-            page.NavigationService = new NavigationService(this);
+            page.NavigationService = new NavigationService(this, source);
             page.NavigationContext = new NavigationContext(query.ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1])));
             if (Page != null)
             {
@@ -65,7 +65,7 @@ namespace Microsoft.Phone.Controls
         /// </summary>
         internal bool GoBack()
         {
-            Page.OnNavigatedFrom(new NavigationEventArgs());
+            Page.OnNavigatedFrom(new NavigationEventArgs { NavigationMode = NavigationMode.Back });
             if (_backStack.Count == 0)
                 return false;
             Show(_backStack.Pop());

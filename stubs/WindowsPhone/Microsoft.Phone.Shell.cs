@@ -28,7 +28,7 @@ namespace Microsoft.Phone.Shell
         public event EventHandler<ClosingEventArgs> Closing;
 
         internal void RaiseLaunching() => Launching?.Invoke(this, new LaunchingEventArgs());
-        internal void RaiseActivated() => Activated?.Invoke(this, new ActivatedEventArgs());
+        internal void RaiseActivated(bool preserved) => Activated?.Invoke(this, new ActivatedEventArgs { IsApplicationInstancePreserved = preserved });
         internal void RaiseDeactivated() => Deactivated?.Invoke(this, new DeactivatedEventArgs());
         internal void RaiseClosing() => Closing?.Invoke(this, new ClosingEventArgs());
     }
@@ -39,6 +39,10 @@ namespace Microsoft.Phone.Shell
 
     public class ActivatedEventArgs : EventArgs
     {
+        /// <summary>
+        /// False when the phone ended the app while it was away, and this is a new instance.
+        /// </summary>
+        public bool IsApplicationInstancePreserved { get; internal init; }
     }
 
     public class DeactivatedEventArgs : EventArgs

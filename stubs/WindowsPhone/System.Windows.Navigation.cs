@@ -11,10 +11,16 @@ namespace System.Windows.Navigation
     {
         private readonly PhoneApplicationFrame _frame;
 
-        internal NavigationService(PhoneApplicationFrame frame)
+        internal NavigationService(PhoneApplicationFrame frame, Uri source)
         {
             _frame = frame;
+            Source = source;
         }
+
+        /// <summary>
+        /// The Uri that the page was opened with.
+        /// </summary>
+        internal Uri Source { get; }
 
         /// <summary>
         /// Shows the page of the given .xaml, such as "/SettingsPage.xaml?key=value".
@@ -41,6 +47,12 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
+        public NavigationMode NavigationMode { get; internal init; }
+    }
+
+    public enum NavigationMode
+    {
+        New, Back
     }
 
     public class NavigationFailedEventArgs : EventArgs

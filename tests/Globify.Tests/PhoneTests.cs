@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Marketplace;
@@ -165,6 +167,12 @@ namespace Globify.Tests
             var moved = (int[])Projection.Pixels.Clone();
             _phone.Run("touch", "projectionImage", "100,100", "300,300", "touch", "projectionImage", "50,100", "400,300", "lift");
             Assert.NotEqual(moved, Projection.Pixels);
+
+            // The page left with the back key no longer listens to touches.
+            var page = _phone.Page;
+            _phone.Run("back");
+            var listeners = (Delegate)typeof(Touch).GetField("FrameReported", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.DoesNotContain(listeners?.GetInvocationList() ?? [], h => h.Target == page);
         }
 
         [Fact]
@@ -214,6 +222,13 @@ namespace Globify.Tests
 
             _phone.Run("tap", "save");
             Assert.True(File.Exists(Path.Combine(pictures, "GLOBIFY_0002.jpg")));
+
+            // Leaving the page while saving cancels the save and hides the saving screen.
+            _phone.Execute(["tap", "save"], 0);
+            _phone.Run("leave", "return");
+            Assert.Equal(Visibility.Collapsed, Find<Grid>("savingScreen").Visibility);
+            Assert.All(buttons, b => Assert.True(b.IsEnabled));
+            Assert.False(File.Exists(Path.Combine(pictures, "GLOBIFY_0003.jpg")));
         }
 
         [Fact]
@@ -267,6 +282,12 @@ namespace Globify.Tests
 
             Assert.Equal(Visibility.Collapsed, Find<Button>("buyBtn").Visibility);
             Assert.Equal(AspectRatio.FourThree, _phone.App.AppSettings.AspectRatio);
+
+            // Returning to an app that the phone ended meanwhile loads the settings again, and
+            // closing stores them.
+            _phone.Run("leave", "tombstone", "tap", "settings", "pick", "aspectRatioPicker", "3", "back");
+            _phone.BackOut();
+            Assert.Equal(AspectRatio.SixteenNine, Launch().App.AppSettings.AspectRatio);
         }
     }
 }
