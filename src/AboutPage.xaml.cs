@@ -13,18 +13,18 @@ namespace Globify
 
             // Takes the version from the assembly full name (Name, Version=a.b.c.d, ...): the text
             // after the first '=' up to the next comma.
-            string versionArrayFromManifest = System.Reflection.Assembly.GetExecutingAssembly().FullName.Split('=')[1].Split(',')[0];
-            versionTB.Text = versionArrayFromManifest.Substring(0, versionArrayFromManifest.LastIndexOf('.'));
+            string assemblyVersion = System.Reflection.Assembly.GetExecutingAssembly().FullName.Split('=')[1].Split(',')[0];
+            versionTB.Text = assemblyVersion.Substring(0, assemblyVersion.LastIndexOf('.'));
         }
 
 
         private void contactHL_Click(object sender, RoutedEventArgs e)
         {
-            EmailComposeTask recipient = new EmailComposeTask();
+            EmailComposeTask emailComposeTask = new EmailComposeTask();
             // The email address comes from the hyperlink's displayed content.
-            recipient.To = (contactHL.Content).ToString();
-            recipient.Subject = "Support: Globify";
-            recipient.Show();
+            emailComposeTask.To = contactHL.Content.ToString();
+            emailComposeTask.Subject = "Support: Globify";
+            emailComposeTask.Show();
         } 
     }
 }

@@ -120,8 +120,8 @@ namespace Globify
             
             // Decides whether the screen is in landscape (ratio above 1) so the configured aspect
             // ratio is used as-is or inverted for portrait.
-            double aspectRation = LayoutRoot.ActualWidth / LayoutRoot.ActualHeight;
-            double desiredAspectRatio = (aspectRation > 1)
+            double aspectRatio = LayoutRoot.ActualWidth / LayoutRoot.ActualHeight;
+            double desiredAspectRatio = (aspectRatio > 1)
                                             ? appSettings.AspectRatioNumber
                                             : 1 / appSettings.AspectRatioNumber;
 
@@ -129,7 +129,7 @@ namespace Globify
             // Fits the largest box of the desired ratio inside the layout: if the target is wider
             // than the screen, width is the limit, otherwise height is. Example: a 480x800 layout
             // with a desired ratio of 0.5 gives 400x800.
-            if (desiredAspectRatio > aspectRation)
+            if (desiredAspectRatio > aspectRatio)
             {
                 desiredWidth = (int) LayoutRoot.ActualWidth;
                 desiredHeight = (int) Math.Round(desiredWidth/desiredAspectRatio);
