@@ -90,21 +90,19 @@ namespace Globify
 
         public static AppSettings Load()
         {
-            var s = IsolatedStorageSettings.ApplicationSettings;
             AppSettings result;
             // On first run nothing is stored under "settings", so the defaults from the
             // constructor apply.
-            if (!s.TryGetValue("settings", out result))
+            if (!IsolatedStorageSettings.ApplicationSettings.TryGetValue("settings", out result))
                 result = new AppSettings();
             return result;
         }
 
         public void Save()
         {
-            var s = IsolatedStorageSettings.ApplicationSettings;
             // This only updates the in-memory settings dictionary; the object reaches storage when
             // that dictionary is saved.
-            s["settings"] = this;
+            IsolatedStorageSettings.ApplicationSettings["settings"] = this;
         }
     }
 }

@@ -167,9 +167,7 @@ namespace Globify
 
         private void OnAppBarRateClick(object sender, EventArgs e)
         {
-            var marketplaceReviewTask = new MarketplaceReviewTask();
-            
-            marketplaceReviewTask.Show();
+            new MarketplaceReviewTask().Show();
         }
     }
 }

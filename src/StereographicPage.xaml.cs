@@ -392,7 +392,7 @@ namespace Globify
                 }
             }
             maxNumber++;
-            return String.Format("{0}{1:D4}.jpg", GlobifyPrefix, (maxNumber));
+            return String.Format("{0}{1:D4}.jpg", GlobifyPrefix, maxNumber);
         }
 
         /// <summary>
@@ -500,9 +500,7 @@ namespace Globify
         /// <param name="e">Routed Event Arguments.</param>
         private void OnAppBarRateClick(object sender, EventArgs e)
         {
-            var marketplaceReviewTask = new MarketplaceReviewTask();
-
-            marketplaceReviewTask.Show();
+            new MarketplaceReviewTask().Show();
         }
 
         #endregion
